@@ -1,9 +1,6 @@
-using Kkm;
 using System;
 using System.Windows.Forms;
-using Restaurant.Config;
 using System.IO;
-using Helpers;
 
 namespace SydeTix
 {
@@ -21,7 +18,7 @@ namespace SydeTix
                 Application.SetCompatibleTextRenderingDefault(false);
                 // Settings are read from the program's own folder, not the working directory, so
                 // this must be set before the main window is created.
-                Config.Path = Path.GetDirectoryName(Application.ExecutablePath);
+                Config.Path = Path.GetDirectoryName(Application.ExecutablePath) + Path.DirectorySeparatorChar;
                 Application.Run(new FormMain());
             }
 

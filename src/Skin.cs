@@ -6,6 +6,118 @@ using System.Windows.Forms;
 
 namespace SydeTix
 {
+    #region Оболочка
+    public class Skin
+    {
+        public FormMain Form;
+        /// <summary>
+        /// Папка файла оболочки, с разделителем в конце
+        /// </summary>
+        public string SkinFilePath;
+        /// <summary>
+        /// Область браузера без клавиатуры
+        /// </summary>
+        private Rectangle browserBounds;
+
+        public Skin(FormMain form)
+        {
+            this.Form = form;
+        }
+
+        /// <summary>
+        /// Загрузка оболочки из XML-файла
+        /// </summary>
+        /// <param name="path">Полный путь к файлу оболочки</param>
+        public void Load(string path)
+        {
+            SkinFilePath = System.IO.Path.GetDirectoryName(path) + System.IO.Path.DirectorySeparatorChar;
+            XmlDocument doc = new XmlDocument();
+            doc.Load(path);
+            XmlElement root = doc.DocumentElement;
+
+            Form.StartPosition = FormStartPosition.Manual;
+            Form.Bounds = new Rectangle(Screen.PrimaryScreen.Bounds.Location,
+                new Size(int.Parse(root.Attributes["w"].Value), int.Parse(root.Attributes["h"].Value)));
+            Form.tbURL.Bounds = GetBounds(root["url"]);
+            browserBounds = GetBounds(root["browser"]);
+
+            Form.toolbar = new Toolbar(this, root["toolbar"]);
+            Form.keyboard = new Keyboard(this, root["keyboard"]);
+            Form.clock = new Clock(this, root["clock"]);
+            Form.BrowserContextMenu = new ContextMenu(this, root["menu"]);
+            Resize();
+        }
+
+        private static Rectangle GetBounds(XmlElement node)
+        {
+            return new Rectangle(
+                int.Parse(node.Attributes["x"].Value),
+                int.Parse(node.Attributes["y"].Value),
+                int.Parse(node.Attributes["w"].Value),
+                int.Parse(node.Attributes["h"].Value));
+        }
+
+        /// <summary>
+        /// Браузер занимает свою область до верха видимой клавиатуры
+        /// </summary>
+        public void Resize()
+        {
+            Rectangle bounds = browserBounds;
+            if (Form.keyboard.Visible)
+                bounds.Height = Form.keyboard.Location.Y - bounds.Y;
+            Form.webBrowser.Bounds = bounds;
+            Form.Invalidate();
+        }
+
+        public void Paint(PaintEventArgs e)
+        {
+            Form.toolbar.Paint(e);
+            if (Form.keyboard.Visible)
+                Form.keyboard.Paint(e);
+        }
+
+        public void MouseDown(MouseEventArgs e)
+        {
+            Form.toolbar.MouseDown(e);
+            if (Form.keyboard.Visible)
+                Form.keyboard.MouseDown(e);
+        }
+
+        public void MouseUp(MouseEventArgs e)
+        {
+            Form.toolbar.MouseUp(e);
+            if (Form.keyboard.Visible)
+                Form.keyboard.MouseUp(e);
+        }
+    }
+
+    /// <summary>
+    /// Контекстное меню браузера: пункты выполняют действия кнопок панели инструментов
+    /// </summary>
+    public class ContextMenu : System.Windows.Forms.ContextMenu
+    {
+        private Skin skin;
+        private XmlElement node;
+
+        public ContextMenu(Skin s, XmlElement node)
+        {
+            this.skin = s;
+            this.node = node;
+        }
+
+        public void LoadItems()
+        {
+            foreach (XmlNode xn in node.ChildNodes)
+            {
+                TBButton btn = default(TBButton);
+                btn.Type = (TBButtonType)int.Parse(xn.Attributes["type"].Value);
+                MenuItems.Add(xn.Attributes["text"].Value, delegate { skin.Form.toolbar.DoAction(btn); });
+            }
+            skin.Form.webBrowser.ContextMenu = this;
+        }
+    }
+    #endregion
+
     #region Клавиатура 
     public enum KBButtonType : byte
     {
@@ -27,6 +139,13 @@ namespace SydeTix
         Del,
         End,
         PageDown
+    }
+    public struct KBButton
+    {
+        public Rectangle Coords;
+        public KBButtonType Type;
+        public short VirtualCode;
+        public short ScanCode;
     }
     public class Keyboard
     {
@@ -516,6 +635,11 @@ namespace SydeTix
         Stop,
         Search,
         Email
+    }
+    public struct TBButton
+    {
+        public Rectangle Coords;
+        public TBButtonType Type;
     }
     public class Toolbar
     {
