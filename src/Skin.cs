@@ -368,6 +368,7 @@ namespace SydeTix
                             this.capsLockPressed = true;
                         }
                         Paint(new PaintEventArgs(gr, new Rectangle(Location, Size)));
+                        gr.Dispose();
                         break;
 
                     }
@@ -383,6 +384,7 @@ namespace SydeTix
                             this.shiftPressed = true;
                         }
                         Paint(new PaintEventArgs(gr, new Rectangle(Location, Size)));
+                        gr.Dispose();
                         break;
                     }
                     // если нажата кнопка смены клавиатуры 
@@ -402,6 +404,7 @@ namespace SydeTix
                     // Отрабатываем любое нажатие кнопки
                     DoAction(btn);
                     gr.DrawImage(currentImage[1], new Rectangle(Location.X + btn.Coords.X, Location.Y + btn.Coords.Y, btn.Coords.Width, btn.Coords.Height), btn.Coords, GraphicsUnit.Pixel);
+                    gr.Dispose();
                     break;
                 }
             }
@@ -421,6 +424,7 @@ namespace SydeTix
                 if ((this.currentBtnPressed.Type == KBButtonType.CapsLock && this.capsLockPressed == true) || (this.currentBtnPressed.Type == KBButtonType.Shift && this.shiftPressed == true))
                 {
                     this.currentBtnPressed.Type=KBButtonType.Undefined;
+                    gr.Dispose();
                     return;
                 }
                 // Shift is one-shot: any other key releases it and the whole keyboard is redrawn
@@ -437,6 +441,7 @@ namespace SydeTix
                     currentBtnPressed.Coords.Height),
                     currentBtnPressed.Coords, 
                     GraphicsUnit.Pixel);
+                gr.Dispose();
             }
         }
         /// <summary>
@@ -602,7 +607,7 @@ namespace SydeTix
                     char ch = new char();
                     // The return value is not checked. If the key has no character in the current
                     // layout, ch stays '\0' and a WM_CHAR with a zero wParam is still sent.
-                    ToAsciiEx(btn.VirtualCode, btn.ScanCode, KS, ref ch, 0, layout);
+                    ToUnicodeEx(btn.VirtualCode, btn.ScanCode, KS, ref ch, 1, 0, layout);
                     msg.Msg = 0x102;
                     msg.WParam = new IntPtr((int)ch);
                     msg.LParam = IntPtr.Zero;
@@ -703,6 +708,7 @@ namespace SydeTix
                     // The pressed image is drawn before the action runs, so the feedback shows
                     // even if the action takes time.
                     gr.DrawImage(this.ImagePressed, new Rectangle(this.Location.X + btn.Coords.X, this.Location.Y + btn.Coords.Y, btn.Coords.Width, btn.Coords.Height), btn.Coords, GraphicsUnit.Pixel);
+                    gr.Dispose();
                      // Отрабатываем любое нажатие кнопки
                     DoAction(btn);
                     break;
@@ -719,6 +725,7 @@ namespace SydeTix
             // Release redraws the whole toolbar in the normal image, clearing any pressed button
             // without needing to know which one it was.
             gr.DrawImage(this.ImageNormal, new Rectangle(Location, Size));
+            gr.Dispose();
         }
         /// <summary>
         /// Действие при нажатии кнопоки панели инструментов
