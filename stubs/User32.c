@@ -40,29 +40,11 @@ void *LoadKeyboardLayout(const char *klid, int flags)
     return (void *)current;
 }
 
-static char16_t translate(int vk, const unsigned char *state, void *hkl)
-{
-    const unsigned char *key = vk > 0 && vk < 256 ? memchr(keys, vk, sizeof keys - 1) : 0;
-    if (!key)
-        return 0;
-    return ((uintptr_t)hkl == RUSSIAN ? russian : english)[(state[0x10] & 0x80) != 0][key - keys];
-}
-
-/* ToAsciiEx gives the layout's code-page byte: Windows-1251 for Russian. */
-int ToAsciiEx(int vk, int scan, const unsigned char *state, unsigned short *ch, int flags, void *hkl)
-{
-    char16_t c = translate(vk, state, hkl);
-    if (!c)
-        return 0;
-    *ch = c == u'Ё' ? 0xA8 : c == u'ё' ? 0xB8 : c == u'№' ? 0xB9 : c >= u'А' && c <= u'я' ? c - u'А' + 0xC0 : c;
-    return 1;
-}
-
 int ToUnicodeEx(int vk, int scan, const unsigned char *state, char16_t *buf, int size, int flags, void *hkl)
 {
-    char16_t c = translate(vk, state, hkl);
-    if (!c || size < 1)
+    const unsigned char *key = vk > 0 && vk < 256 ? memchr(keys, vk, sizeof keys - 1) : 0;
+    if (!key || size < 1)
         return 0;
-    *buf = c;
+    *buf = ((uintptr_t)hkl == RUSSIAN ? russian : english)[(state[0x10] & 0x80) != 0][key - keys];
     return 1;
 }
