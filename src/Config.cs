@@ -72,7 +72,7 @@ namespace SydeTix
         /// <summary>
         /// Полный путь к файлу оболочки
         /// </summary>
-        public string GetCurrentString()
+        public string GetSkinPath()
         {
             return Path + Skin;
         }

@@ -68,7 +68,7 @@ namespace SydeTix
 
             InitializeComponent();
             skin = new Skin(this);
-            skin.Load(Config.Instance.GetCurrentString());
+            skin.Load(Config.Instance.GetSkinPath());
             accesslist = new AccessLists();
             webBrowser.Navigate(Config.Instance.GetHomePage());
 
