@@ -597,17 +597,17 @@ namespace SydeTix
                     // Thread 0 means the layout of the calling thread, which the layout-switch key
                     // changes through LoadKeyboardLayout.
                     IntPtr layout = GetKeyboardLayout(0);
-                    Byte[] KS = new Byte[256];
-                    GetKeyboardState(KS);
+                    Byte[] keyState = new Byte[256];
+                    GetKeyboardState(keyState);
 
                     //set shift state for char to upper case
                     if ((this.shiftPressed == true && this.capsLockPressed == false) || (this.capsLockPressed == true && this.shiftPressed == false))
-                    { KS[16] = (byte)(KS[16] | 0x80); }
+                    { keyState[(int)Keys.ShiftKey] = (byte)(keyState[(int)Keys.ShiftKey] | 0x80); }
 
                     char ch = new char();
                     // The return value is not checked. If the key has no character in the current
                     // layout, ch stays '\0' and a WM_CHAR with a zero wParam is still sent.
-                    ToUnicodeEx(btn.VirtualCode, btn.ScanCode, KS, ref ch, 1, 0, layout);
+                    ToUnicodeEx(btn.VirtualCode, btn.ScanCode, keyState, ref ch, 1, 0, layout);
                     msg.Msg = 0x102;
                     msg.WParam = new IntPtr((int)ch);
                     msg.LParam = IntPtr.Zero;
