@@ -564,8 +564,8 @@ namespace SydeTix
                     msg.LParam = IntPtr.Zero;
                     skin.Form.SendMessage(ref msg);
                     msg.Msg = 0x101;
-                    msg.WParam = new IntPtr((Byte)System.Windows.Forms.Keys.Back);
-                    msg.LParam = new IntPtr((int)917505);
+                    msg.WParam = new IntPtr((byte)System.Windows.Forms.Keys.Back);
+                    msg.LParam = new IntPtr(917505);
                     skin.Form.SendMessage(ref msg);
                     break;
                 case KBButtonType.Insert:
