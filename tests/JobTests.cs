@@ -7,7 +7,7 @@ using Xunit;
 namespace SydeTix.Tests
 {
     /// <summary>
-    /// One test a job of ../shared/jobs.md, through FormMain and its own mouse and key handling.
+    /// One test for each thing the kiosk does, through FormMain and its own mouse and key handling.
     /// </summary>
     public class JobTests
     {
